@@ -88,6 +88,7 @@ namespace _6to4_Card_Cleaner
             this.Action_Button.TabIndex = 5;
             this.Action_Button.Text = "Install";
             this.Action_Button.UseVisualStyleBackColor = true;
+            this.Action_Button.Click += new System.EventHandler(this.Action_Button_Click);
             // 
             // Schedule_Form
             // 

@@ -325,8 +325,7 @@ namespace _6to4_Card_Cleaner
                     String xml_data = command_process.StandardOutput.ReadToEnd();
                     String xml_error = command_process.StandardError.ReadToEnd();
                     String both = xml_data + xml_error;
-                    // ExitCode is read without WaitForExit. Both streams have been read to the end
-                    // by then, but the exit code may still be unavailable at that point.
+                    command_process.WaitForExit();
                     if ( command_process.ExitCode == 0)
                     {
                         XmlTextReader xmlReader = new XmlTextReader(new StringReader(xml_data));
@@ -336,8 +335,8 @@ namespace _6to4_Card_Cleaner
                             if (xmlReader.Name == "Command")
                             {
                                 // File.Copy does not overwrite, so a copy left over from an
-                                // earlier uninstall attempt throws here, and that exception is not
-                                // caught in this case.
+                                // earlier uninstall is removed first.
+                                File.Delete(self);
                                 File.Copy(xmlReader.ReadString(), self);
                                 write_statusbox("Starting uninstall stage 2");
                                 write_textbox("\r\nStarting uninstall stage 2");
@@ -481,6 +480,28 @@ namespace _6to4_Card_Cleaner
                     write_statusbox("Something went horribly wrong");
                     break;
             }
+        }
+
+        /// <summary>
+        /// Installs or uninstalls on a background thread, as the scan found; after an install the
+        /// scan runs again, and once an uninstall has handed over to stage 2 the form closes.
+        /// </summary>
+        public void action_wrapper()
+        {
+            if (isInstalled)
+            {
+                if (schedule(2, null, 0) == 0)
+                    BeginInvoke(new MethodInvoker(Close));
+                return;
+            }
+            schedule(1, null, 0);
+            schedule_wrapper();
+        }
+
+        private void Action_Button_Click(object sender, EventArgs e)
+        {
+            Thread childThread = new Thread(new ThreadStart(action_wrapper));
+            childThread.Start();
         }
 
         private void button1_Click(object sender, EventArgs e)

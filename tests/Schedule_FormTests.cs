@@ -91,5 +91,23 @@ namespace _6to4_Card_Cleaner.Tests
             Assert.True(File.Exists(Path.Combine(folder, "6to4 card remover.exe")));
             Assert.Equal(folder + @"\6to4 card remover.exe", task_command());
         }
+
+        [Fact]
+        public void Stage2_removes_the_task_and_the_scheduled_file()
+        {
+            String scheduled = Path.Combine(temp, "6to4 card remover.exe");
+            File.WriteAllText(scheduled, "");
+            schtasks(@"/create /TN ""6to4 Card Cleaner"" /TR """ + scheduled + @"""");
+            Assert.True(form.stage2());
+            Assert.False(File.Exists(scheduled));
+            Assert.Equal(0, form.schedule(0, null, 0));
+        }
+
+        [Fact]
+        public void Uninstall_without_a_task_removes_nothing()
+        {
+            Assert.False(form.stage2());
+            Assert.Equal(0, form.schedule(2, null, 0));
+        }
     }
 }
