@@ -10,7 +10,7 @@ namespace _6to4_Card_Cleaner.Tests
     /// Runs Schedule_Form in console mode against stubs/system32/schtasks, each test with its own
     /// task folder and LOCALAPPDATA.
     /// </summary>
-    public class Schedule_FormTests
+    public class Schedule_FormTests : IDisposable
     {
         static readonly String stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs"));
         private String temp = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
@@ -31,6 +31,11 @@ namespace _6to4_Card_Cleaner.Tests
             Environment.SetEnvironmentVariable("SCHTASKS_DIR", Path.Combine(temp, "tasks"));
             form = new Schedule_Form(false, false);
             form.easy_set(true, false);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(temp, true);
         }
 
         private static String schtasks(String arguments)
