@@ -36,6 +36,7 @@ namespace _6to4_Card_Cleaner
 
             command_process.StartInfo.UseShellExecute = false;
             command_process.StartInfo.RedirectStandardOutput = true;
+            command_process.StartInfo.RedirectStandardError = true;
             command_process.StartInfo.FileName = "schtasks";
             // /XML returns the task definition, whose Command element holds the path of the
             // scheduled copy; that path is the file removed once the task is gone.
@@ -43,9 +44,9 @@ namespace _6to4_Card_Cleaner
             command_process.StartInfo.CreateNoWindow = true;
             command_process.Start();
             String xml_data = command_process.StandardOutput.ReadToEnd();
-            // Only an exact match on this message stops here; any other non-task output goes on to
-            // the XML parse and the delete below.
-            if (xml_data == @"ERROR: The system cannot find the file specified.")
+            // Only this message on the error stream stops here; any other non-task output goes on
+            // to the XML parse and the delete below.
+            if (command_process.StandardError.ReadToEnd().Trim() == @"ERROR: The system cannot find the file specified.")
             {
                 return false;
             }
@@ -71,10 +72,10 @@ namespace _6to4_Card_Cleaner
             delete_process.StartInfo.CreateNoWindow = true;
             delete_process.Start();
             String return_param = delete_process.StandardOutput.ReadToEnd();
-            // Success is judged by comparing the whole output to one exact English message, so any
-            // difference in wording, trailing newline or language falls through to the false
-            // branch.
-            if (return_param == @"SUCCESS: The scheduled task ""6to4 Card Cleaner"" was successfully deleted.")
+            // Success is judged by comparing the whole output, less the line breaks at its ends, to
+            // one exact English message, so any difference in wording or language falls through
+            // to the false branch.
+            if (return_param.Trim() == @"SUCCESS: The scheduled task ""6to4 Card Cleaner"" was successfully deleted.")
             {
                 write_statusbox("Stage 2 Completing");
                 write_textbox("\r\nStage 2 Completing");

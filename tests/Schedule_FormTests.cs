@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using System.Windows.Forms;
 using System.Xml;
 using Xunit;
 
@@ -106,6 +108,26 @@ namespace _6to4_Card_Cleaner.Tests
             Assert.True(form.stage2());
             Assert.False(File.Exists(scheduled));
             Assert.Equal(0, form.schedule(0, null, 0));
+        }
+
+        [Fact]
+        public void Uninstall_replaces_a_leftover_uninstaller_copy()
+        {
+            String scheduled = Path.Combine(temp, "6to4 card remover.exe");
+            File.WriteAllText(scheduled, "scheduled");
+            File.WriteAllText(Path.Combine(appdata, "6to4 Card Cleaner.exe"), "leftover");
+            schtasks(@"/create /TN ""6to4 Card Cleaner"" /TR """ + scheduled + @"""");
+            // Closes the dialog that asks to hand over to stage 2, which answers it as a no.
+            new Thread(() =>
+            {
+                while (Application.OpenForms.Count == 0 || !Application.OpenForms[0].Visible)
+                    Thread.Sleep(50);
+                Form dialog = Application.OpenForms[0];
+                dialog.BeginInvoke(new MethodInvoker(dialog.Close));
+            }) { IsBackground = true }.Start();
+            Assert.Equal(2, form.schedule(2, null, 0));
+            Assert.Equal("scheduled", File.ReadAllText(Path.Combine(appdata, "6to4 Card Cleaner.exe")));
+            Assert.Equal(1, form.schedule(0, null, 0));
         }
 
         [Fact]
