@@ -77,7 +77,7 @@ namespace _6to4_Card_Cleaner
             this.Scan.TabIndex = 3;
             this.Scan.Text = "Scan For App";
             this.Scan.UseVisualStyleBackColor = true;
-            this.Scan.Click += new System.EventHandler(this.button1_Click);
+            this.Scan.Click += new System.EventHandler(this.Scan_Click);
             // 
             // Action_Button
             // 

@@ -505,7 +505,7 @@ namespace _6to4_Card_Cleaner
             childThread.Start();
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void Scan_Click(object sender, EventArgs e)
         {
             ThreadStart childref = new ThreadStart(schedule_wrapper);
             Thread childThread = new Thread(childref);
