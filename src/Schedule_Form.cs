@@ -57,7 +57,7 @@ namespace _6to4_Card_Cleaner
             // and the task is still deleted but no file is removed.
             while(xmlReader.Read())
             {
-                if (xmlReader.Name.ToString() == "Command")
+                if (xmlReader.Name == "Command")
                 {
                     file_to_delete = xmlReader.ReadString();
                     break;
@@ -165,10 +165,9 @@ namespace _6to4_Card_Cleaner
                                 if(deleteFile.Exists)
                                     deleteFile.Delete();
 
-                                Process thisProcess = Process.GetCurrentProcess();
                                 // MainModule.FileName is the path of the running executable, so
                                 // the installed copy is this same program.
-                                String name = thisProcess.MainModule.FileName;
+                                String name = Process.GetCurrentProcess().MainModule.FileName;
                                 try
                                 {
                                     File.Copy(name, locationToCopy);
@@ -200,9 +199,8 @@ namespace _6to4_Card_Cleaner
                                     ps.StartInfo.Arguments = @"/create /U """ + user_name + @""" /RU """ + user_name + @""" /SC MONTHLY /MO first /D SUN /TN ""6to4 Card Cleaner"" /TR """ + locationToCopy + @""" /RL HIGHEST";
                                     ps.StartInfo.CreateNoWindow = true;
                                     ps.Start();
-                                    String return1 = ps.StandardOutput.ReadToEnd();
+                                    ps.StandardOutput.ReadToEnd();
                                     ps.WaitForExit();
-                                    int returncode = ps.ExitCode;
                                     // On a nonzero exit code the copied file is left in place and
                                     // the method returns 0.
                                     if (ps.ExitCode == 0)
@@ -247,8 +245,7 @@ namespace _6to4_Card_Cleaner
                             if (deleteFile.Exists)
                                 deleteFile.Delete();
 
-                            Process thisProcess = Process.GetCurrentProcess();                            
-                            String name = thisProcess.MainModule.FileName;
+                            String name = Process.GetCurrentProcess().MainModule.FileName;
                             try
                             {
                                 File.Copy(name, locationToCopy);
@@ -264,8 +261,8 @@ namespace _6to4_Card_Cleaner
                             write_textbox("\r\nAttempting to copy file to local system");
 
                             String user_name = System.Environment.UserName;
-                            MainApp os_check_2 = new MainApp(debug_internal, jank_internal, null, false);
-                            if (os_check_2.os_check_go(public_console))
+                            MainApp os_check = new MainApp(debug_internal, jank_internal, null, false);
+                            if (os_check.os_check_go(public_console))
                             {
                                 Process ps = new Process();
                                 ps.StartInfo.UseShellExecute = false;
@@ -278,10 +275,9 @@ namespace _6to4_Card_Cleaner
                                 // Standard error is read completely before standard output. If the
                                 // child fills the output pipe first, both processes can wait on
                                 // each other.
-                                String syserr = ps.StandardError.ReadToEnd();
-                                String output = ps.StandardOutput.ReadToEnd();
+                                ps.StandardError.ReadToEnd();
+                                ps.StandardOutput.ReadToEnd();
                                 ps.WaitForExit();
-                                int returncode = ps.ExitCode;
                                 if (ps.ExitCode == 0)
                                 {                                    
                                     write_statusbox("Idle");
@@ -324,8 +320,7 @@ namespace _6to4_Card_Cleaner
                     command_process.StartInfo.CreateNoWindow = true;
                     command_process.Start();
                     String xml_data = command_process.StandardOutput.ReadToEnd();
-                    String xml_error = command_process.StandardError.ReadToEnd();
-                    String both = xml_data + xml_error;
+                    command_process.StandardError.ReadToEnd();
                     command_process.WaitForExit();
                     if ( command_process.ExitCode == 0)
                     {
@@ -507,8 +502,7 @@ namespace _6to4_Card_Cleaner
 
         private void Scan_Click(object sender, EventArgs e)
         {
-            ThreadStart childref = new ThreadStart(schedule_wrapper);
-            Thread childThread = new Thread(childref);
+            Thread childThread = new Thread(new ThreadStart(schedule_wrapper));
             childThread.Start();
             return;
         }
